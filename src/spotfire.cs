@@ -216,6 +216,9 @@ namespace Spotfire
 
         private void runBtnClick(object sender, RoutedEventArgs e)
         {
+            // Hands the form's current values to reportBase as the constructor does.
+            reportBase.fillFromRegistry(tbServer.Text, tbDatabase.Text, tbUser.Text, tbPassword.Text, tbReportId.Text);
+            reportBase.setupRptConn();
             showReport();
         }
 
@@ -260,12 +263,13 @@ namespace Spotfire
             }
             catch(Exception e)
             {
-                // Walks the inner exceptions but does nothing with them, so export errors are
-                // swallowed and the window still closes.
+                // Shows the innermost exception's message; the finally block still closes the window.
+                Exception inner = e;
                 for (Exception x = e.InnerException; x != null; x = x.InnerException)
                 {
-                    
+                    inner = x;
                 }
+                MessageBox.Show(inner.Message, "Report Error");
             }
             finally
             {
@@ -287,10 +291,12 @@ namespace Spotfire
             }
             catch (Exception e)
             {
+                Exception inner = e;
                 for (Exception x = e.InnerException; x != null; x = x.InnerException)
                 {
-
+                    inner = x;
                 }
+                MessageBox.Show(inner.Message, "Report Error");
             }
             finally
             {
@@ -315,9 +321,7 @@ namespace Spotfire
                         MessageBox.Show("The Report path is missing, the report cannot be exported.", "Missing Report Path");
                         break;
                     case 2:
-                        // This text is the same one used for PDF, even though the file here is an
-                        // Excel workbook.
-                        MessageBox.Show("The PDF reader does not appear to be installed or the file association is not correct. \n The file is located at \n " + path.Trim(), "Missing Reader");
+                        MessageBox.Show("Excel does not appear to be installed or the file association is not correct. \n The file is located at \n " + path.Trim(), "Missing Reader");
                         break;
                     default:        //everthing is fine
                         break;
@@ -325,10 +329,12 @@ namespace Spotfire
             }
             catch (Exception e)
             {
+                Exception inner = e;
                 for (Exception x = e.InnerException; x != null; x = x.InnerException)
                 {
-
+                    inner = x;
                 }
+                MessageBox.Show(inner.Message, "Report Error");
             }
             finally
             {
@@ -353,7 +359,7 @@ namespace Spotfire
                         MessageBox.Show("The Report path is missing, the report cannot be exported.", "Missing Report Path");
                         break;
                     case 2:
-                        MessageBox.Show("The PDF reader does not appear to be installed or the file association is not correct. \n The file is located at \n " + path.Trim(), "Missing Reader");
+                        MessageBox.Show("Excel does not appear to be installed or the file association is not correct. \n The file is located at \n " + path.Trim(), "Missing Reader");
                         break;
                     default:        //everthing is fine
                         break;
@@ -361,10 +367,12 @@ namespace Spotfire
             }
             catch (Exception e)
             {
+                Exception inner = e;
                 for (Exception x = e.InnerException; x != null; x = x.InnerException)
                 {
-
+                    inner = x;
                 }
+                MessageBox.Show(inner.Message, "Report Error");
             }
             finally
             {
@@ -374,9 +382,9 @@ namespace Spotfire
 
         private void closeDown(object obj)
         {
-            // Uses the report created by showReport. Only the Preview path assigns that field; the
-            // export paths use locals.
-            report.docPreview.Close();
+            // Only showReport (Preview, or Run Report on the form) makes a preview; the other starts
+            // have none to close.
+            report?.docPreview.Close();
             Close();
         }
 
