@@ -396,7 +396,7 @@ namespace Spotfire
                 // Blocks on a background thread until the host releases the lock. An infinite wait
                 // is fine here because the thread is a background thread and will not keep the
                 // process alive.
-                x.rptMutex.WaitOne(-1);               
+                x.rptMutex.WaitOne(Timeout.Infinite);               
                 // The wait returns on a worker thread, so the close is marshalled to the UI thread
                 // through the dispatcher.
                 Dispatcher.BeginInvoke(closeReport, new object[] { null });
